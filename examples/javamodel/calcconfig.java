@@ -1,0 +1,3 @@
+public class calcconfig {
+	public static final String TITLE = "calc";
+}

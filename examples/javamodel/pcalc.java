@@ -1,0 +1,5 @@
+public class pcalc {
+	public static void call(String[] args) {
+		acalc.main(args);
+	}
+}
