@@ -1,0 +1,7 @@
+public class calcutil
+{
+	public static int Twice(int amount)
+	{
+		return amount * 2;
+	}
+}

@@ -1,0 +1,7 @@
+public class ptax
+{
+	public static int Of(int amount)
+	{
+		return amount / 5;
+	}
+}
