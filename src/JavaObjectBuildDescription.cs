@@ -35,11 +35,12 @@ namespace EldeRen.Builder
         public override bool Make(ArrayList sourcesToInclude)
 		{	
 			// Starts at 1 because the first source is the object itself, already queued in Load.
-			// Length-5 strips ".java": "pkgA.java" gives "pkgA.class".
+			// Length-5 strips ".java": "pkgA.java" gives "pkgA.class". Source names already
+			// carry the package.
 			for (int i = 1; i < sourcesToInclude.Count; i++) 
 			{								
 				string currentReference = (string)sourcesToInclude[i];
-				addPostBuildReference(references, new ObjectReference(package + currentReference.Substring(0, currentReference.Length-5)+".class", platformBuilder.destinationPath, ObjectReferenceType.Copy));
+				addPostBuildReference(references, new ObjectReference(currentReference.Substring(0, currentReference.Length-5)+".class", platformBuilder.destinationPath, ObjectReferenceType.Copy));
 			}
 
             bool success = true;
@@ -144,6 +145,6 @@ namespace EldeRen.Builder
         /// <summary>
         /// Swaps the first letter of the name for the class letter of the object type.
         /// </summary>
-        protected override string buildStubName(string objType, string name) { return classLetter(objType, false, isWebGenerator) + name.Substring(1) + ".java"; }
+        protected override string buildStubName(string objType, string name) { return this.package + classLetter(objType, false, isWebGenerator) + name.Substring(1) + ".java"; }
     }
 }

@@ -59,9 +59,8 @@ namespace EldeRen.Builder
 		{
 			base.StartBuild(obd);
 					
-			// Split on an empty string yields one empty entry, so an empty list still adds a
-			// single reference.
-			string[] externalClasses = this.additionalClasses.Split(';');
+			// Empty entries are dropped, so an empty list adds no reference.
+			string[] externalClasses = this.additionalClasses.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
 
 			foreach(string externalClass in externalClasses)
 			{
@@ -72,7 +71,7 @@ namespace EldeRen.Builder
 			// server.cfg only by distributed ones.
 			if (isWebApp || distributedExecution)
 			{
-				string[] webFiles = this.webStaticFiles.Split(';');
+				string[] webFiles = this.webStaticFiles.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
 
 				foreach(string webFile in webFiles)
 				{
