@@ -73,50 +73,55 @@ namespace EldeRen.Builder
 			// set.
 			StreamReader sr = new StreamReader("bld" + generatorNo.ToString() + (isReorg ? "reorg.info" : ".info"));
 
-			string line;
-			while ((line = sr.ReadLine()) != null)
+			try
 			{
-				// Keys are case-insensitive and unknown keys are ignored. A value stops at a
-				// second '=', so "STATEPATH=a=b" gives "a". A known key with no '=' throws.
-				string[] vals = line.Split('=');
-				switch (vals[0].ToUpper())
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
-					case "MODELNUMBER" : 
-						modelNo = Convert.ToInt16(vals[1]);
-						break;
-					case "STATEPATH" :
-						statePath = vals[1];
-						break;
-					case "TRACELEVEL" :
-						traceLevel = Convert.ToInt16(vals[1]);
-						break;
-					case "MODELPATH" :
-						mmPath = vals[1];
-						break;
+					// Keys are case-insensitive and unknown keys are ignored. A value stops at a
+					// second '=', so "STATEPATH=a=b" gives "a". A known key with no '=' throws.
+					string[] vals = line.Split('=');
+					switch (vals[0].ToUpper())
+					{
+						case "MODELNUMBER" : 
+							modelNo = Convert.ToInt16(vals[1]);
+							break;
+						case "STATEPATH" :
+							statePath = vals[1];
+							break;
+						case "TRACELEVEL" :
+							traceLevel = Convert.ToInt16(vals[1]);
+							break;
+						case "MODELPATH" :
+							mmPath = vals[1];
+							break;
 
-					case "DESTPATH" :
-						destinationPath = vals[1];
-						break;
+						case "DESTPATH" :
+							destinationPath = vals[1];
+							break;
 
-					case "STATICPATH" :
-						staticPath = vals[1];
-						break;
-					case "DISTRIBUTEDEXECUTION" :
-						// This accepts "yes" in any case, with surrounding spaces.
-						distributedExecution = vals[1].ToUpper().Trim().Equals("YES");
-						break;
-					case "WEBSTATICFILES" :
-						webStaticFiles = vals[1];
-						break;
-					case "ADDITIONALCLASSES" :
-						additionalClasses = vals[1];
-						break;
-					default :
-						break;
+						case "STATICPATH" :
+							staticPath = vals[1];
+							break;
+						case "DISTRIBUTEDEXECUTION" :
+							// This accepts "yes" in any case, with surrounding spaces.
+							distributedExecution = vals[1].ToUpper().Trim().Equals("YES");
+							break;
+						case "WEBSTATICFILES" :
+							webStaticFiles = vals[1];
+							break;
+						case "ADDITIONALCLASSES" :
+							additionalClasses = vals[1];
+							break;
+						default :
+							break;
+					}
 				}
 			}
-
-			sr.Close();
+			finally
+			{
+				sr.Close();
+			}
 		}
 
 		public bool isWebGenerator()
@@ -416,7 +421,7 @@ namespace EldeRen.Builder
 				monitor.Msg (3, item.Name + " needs build", -1, 0);
 			}
 
-			if (item.IsTarget && r != BuildStatus.SourceUnavailable)
+			if (item.IsTarget)
 			{
 				mainReferencesChecked[item.Name] = r;
 			}

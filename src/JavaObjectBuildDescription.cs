@@ -58,7 +58,7 @@ namespace EldeRen.Builder
             if (success && (platformBuilder.isWebApp || platformBuilder.distributedExecution))
 			{
                 if (platformBuilder.isWebApp)
-                    this.copyFiles();
+                    success = this.copyFiles();
 			} 
 			
 			return success;

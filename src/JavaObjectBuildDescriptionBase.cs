@@ -43,6 +43,7 @@ namespace EldeRen.Builder
             process.WaitForExit();
 
             int exitCode = process.ExitCode;
+            process.Close();
 
             if (exitCode == 0)
             {

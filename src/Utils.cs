@@ -17,7 +17,9 @@ namespace EldeRen.Builder
 			p.StartInfo.UseShellExecute = false;
 			p.Start();
 			p.WaitForExit();
-			return p.ExitCode;
+			int exitCode = p.ExitCode;
+			p.Close();
+			return exitCode;
 		}
 	}
 }

@@ -84,7 +84,9 @@ namespace EldeRen.Builder
             p.Start();
 			output = p.StandardOutput.ReadToEnd();
 			p.WaitForExit();
-			return p.ExitCode;
+			int exitCode = p.ExitCode;
+			p.Close();
+			return exitCode;
 		}
 
 		/// <summary>

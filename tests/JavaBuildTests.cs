@@ -50,6 +50,9 @@ namespace EldeRen.Builder.Tests
 			Assert.Equal(0, m.Run("-f", "acalc"));
 			Assert.Contains("Building mathutil...success", m.Output);
 			Assert.Equal(1, m.Count("Building "));
+			// A dependency whose source is gone fails the build, though its class is still there.
+			File.Delete(m.Path("mathutil.java"));
+			Assert.Equal(1, m.Run("-f", "acalc"));
 		}
 
 		[Fact]
