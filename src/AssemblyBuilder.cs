@@ -332,7 +332,7 @@ namespace EldeRen.Builder
 		/// assemblies.
 		/// </summary>
 		public BuildStatus NeedBuild (ObjectBuildDescription item, 
-			ObjectBuildDescription target, Hashtable sourceReferencesChecked, ref bool stateLoadError)
+			ObjectBuildDescription target, Hashtable sourceReferencesChecked, ref bool stateValid)
 		{
 			DateTime itemTime, targetTime;
 			
@@ -382,13 +382,13 @@ namespace EldeRen.Builder
 					foreach (ObjectReference reference in item.References)
 					{
 						string refName = reference.Reference;
-						ObjectBuildDescription objRef = loadCached (reference, buildInfoPath(refName), monitor, ref stateLoadError);
+						ObjectBuildDescription objRef = loadCached (reference, buildInfoPath(refName), monitor, ref stateValid);
 						
 						if (objRef.IsTarget)
 						{
 							// There is no break here, so every referenced target gets its status
 							// recorded. Any target that is not up to date gives ReferenceRequired.
-							if (NeedBuild (objRef, objRef, new Hashtable(), ref stateLoadError) != BuildStatus.UpToDate)
+							if (NeedBuild (objRef, objRef, new Hashtable(), ref stateValid) != BuildStatus.UpToDate)
 							{
 								r = BuildStatus.ReferenceRequired;
 							}
@@ -397,7 +397,7 @@ namespace EldeRen.Builder
 						{
 							// The first non-up-to-date source reference ends the loop, and its
 							// status, Required or SourceUnavailable, is passed up.
-							BuildStatus refr = NeedBuild (objRef, target, sourceReferencesChecked, ref stateLoadError);
+							BuildStatus refr = NeedBuild (objRef, target, sourceReferencesChecked, ref stateValid);
 							if (refr != BuildStatus.UpToDate)
 							{
 								r = refr;
@@ -461,7 +461,7 @@ namespace EldeRen.Builder
 			}
 		}
 
-		private ObjectBuildDescription loadCached (ObjectReference objRef, string path, AssemblyBuilderMonitor monitor, ref bool stateLoadError)
+		private ObjectBuildDescription loadCached (ObjectReference objRef, string path, AssemblyBuilderMonitor monitor, ref bool stateValid)
 		{
 			string name = objRef.Reference;
 			// The cache is keyed by reference name only. A cached copy is returned whatever the
@@ -476,26 +476,25 @@ namespace EldeRen.Builder
 			{
 				if (stateCache.Count > STATE_CACHE_SIZE)
 				{
-					DateTime min, max;
-					min = DateTime.MinValue;
-					max = DateTime.MaxValue;
+					DateTime newest, oldest;
+					newest = DateTime.MinValue;
+					oldest = DateTime.MaxValue;
 					
-					// After this loop, max holds the oldest LastHit and min the newest.
 					foreach (StateCacheItem sci in stateCache.Values)
 					{
-						if (sci.LastHit < max)
+						if (sci.LastHit < oldest)
 						{
-							max = sci.LastHit;
+							oldest = sci.LastHit;
 						}
-						if (sci.LastHit > min)
+						if (sci.LastHit > newest)
 						{
-							min = sci.LastHit;
+							newest = sci.LastHit;
 						}
 					}
 	
 					// The cutoff is the midpoint. With an oldest hit at 10:00:00 and a newest at
 					// 10:00:40, the cutoff is 10:00:20, and at most 20 older entries are removed.
-					DateTime avg = max + TimeSpan.FromSeconds ((min - max).TotalSeconds / 2);
+					DateTime avg = oldest + TimeSpan.FromSeconds ((newest - oldest).TotalSeconds / 2);
 					ArrayList removeNames = new ArrayList();
 
 					int removed = 0;
@@ -523,7 +522,7 @@ namespace EldeRen.Builder
 				// A failed load sets the caller's flag to false, but the description is still
 				// cached and returned.
 				if ( ! ob.Load (name, path, monitor, objectNames, mainInfo, isWebGenerator() ) )
-					stateLoadError = false;
+					stateValid = false;
 
 				stateCache[name] = new StateCacheItem (DateTime.Now, ob);
 				return ob;
