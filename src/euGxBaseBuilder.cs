@@ -196,13 +196,13 @@ namespace EldeRen.Builder {
 
 			// Resource errors are rethrown, so an exception here leaves CompileAll before any
 			// assembly is compiled. AfterCompile does not run and the main source is not touched.
-			bool result = CompileCollection((ArrayList) GetResBuildList(), BUILD_TYPE.RESOURCE, false);
+			bool result = CompileCollection(GetResBuildList(), BUILD_TYPE.RESOURCE, false);
 
 			// &= does not short-circuit, so later collections are still compiled after an earlier
 			// failure.
-			result &= CompileCollection((ArrayList) GetBuildList(), BUILD_TYPE.ASSEMBLY, true);
+			result &= CompileCollection(GetBuildList(), BUILD_TYPE.ASSEMBLY, true);
 
-			result &= CompileCollection((ArrayList) GetSortedBuildList(), BUILD_TYPE.ASSEMBLY, true);
+			result &= CompileCollection(GetSortedBuildList(), BUILD_TYPE.ASSEMBLY, true);
 
 			result &= BuildRspsAndCompileCollection(GetRuntimeBuildList());
 			if (this.trace > 0)
@@ -279,7 +279,7 @@ namespace EldeRen.Builder {
 						outputType = "library";
 					}
 					// Only the object name is passed. "C:\out\abc.rsp" gives "abc".
-					result &= builder.Build(this.extracObjName(source), outputType);
+					result &= builder.Build(this.extractObjName(source), outputType);
 				} catch (Exception e) { 
 					Console.WriteLine("Error:" + e.Message + Environment.NewLine + e.StackTrace);
 					result = false;
@@ -290,19 +290,19 @@ namespace EldeRen.Builder {
 			return result;
 		}
 
-		private string extracObjName(string name) {
-			string name1;
+		private string extractObjName(string name) {
+			string objName;
 			int position = name.LastIndexOf("\\");
 			if (position >= 0) {
-				name1 = name.Substring(position + 1);
+				objName = name.Substring(position + 1);
 			}
 			else {
-				name1 = name;
+				objName = name;
 			}
-			int pos = name1.LastIndexOf('.');
+			int pos = objName.LastIndexOf('.');
 			if (pos >= 0)
-				name1 = name1.Substring(0, pos);
-			return name1;
+				objName = objName.Substring(0, pos);
+			return objName;
 		}
 
 		private bool CompileItem(string targetItem, string sourceItem, BUILD_TYPE type) {
