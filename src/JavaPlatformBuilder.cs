@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Specialized;
-using EldeRen.Builder;
 
 namespace EldeRen.Builder
 {

@@ -79,23 +79,23 @@ namespace EldeRen.Builder
 						string classLet = classLetter((string) predlist[3], false, isWebGenerator);
 						// Class ids with no letter add no reference.
 						if ( classLet.Length != 0 ) {
-							string objName2;
+							string referenceName;
 							if (mains.IsMainObjectByClassId((string) predlist[3], (string) predlist[4])) {
 								// A main object's class letter replaces the first character of the
 								// stored name. For example, a stored "pcalc" for a main procedure
 								// becomes "acalc". A main external object has an empty letter, so
 								// its first character is simply dropped.
-								objName2 = classLetter ((string) predlist[3], true, isWebGenerator) + objNames.FindName(classLet, (string) predlist[4]).Substring(1);
+								referenceName = classLetter ((string) predlist[3], true, isWebGenerator) + objNames.FindName(classLet, (string) predlist[4]).Substring(1);
 							} else {
-								objName2 = objNames.FindName(classLet, (string) predlist[4]);
+								referenceName = objNames.FindName(classLet, (string) predlist[4]);
 							}
 							// Class "1000" references get "_bc". The C# description then never
 							// treats such names as targets.
 							if (isBusinessComponent ((string) predlist[3]))
 							{
-								objName2 += "_bc";
+								referenceName += "_bc";
 							}
-							addReference (references, new ObjectReference (objName2, ObjectReferenceType.InnerRef));
+							addReference (references, new ObjectReference (referenceName, ObjectReferenceType.InnerRef));
 						}
 					}
 					else if ((string) predlist[0] == "upd_red_proc_i(")
